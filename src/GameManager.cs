@@ -13,6 +13,10 @@ public class GameManager : SingletonMonoBehaviour<GameManager> {
 
     public static string language = string.Empty;
 
+    private void Awake () {
+        blackTexture = new Texture2D (1, 1);
+    }
+
     int score;
     bool[] comment;
     Texture2D adImage;
