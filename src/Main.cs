@@ -123,6 +123,8 @@ public class Main : MonoBehaviour {
 
         directorAnimation ();
 
+        updateCameraAngle ();
+
         // current must be computed before checkGameFinish, while prevBeat still holds the last
         // beat seen.
         MusicTime current = time2beat (BGM.time * 1000);
@@ -240,9 +242,9 @@ public class Main : MonoBehaviour {
                 // Offsets beyond ±100 ms are counted into one of the two timing groups. Negative
                 // values mean the tap came after the beat.
                 if (userInputs [beat] < -100) {
-                    early++;
-                } else if (userInputs [beat] > 100) {
                     late++;
+                } else if (userInputs [beat] > 100) {
+                    early++;
                 }
             }
         }

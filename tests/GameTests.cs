@@ -133,6 +133,23 @@ public class GameTests {
         return line.StartsWith ("main") ? float.Parse (line.Split (' ') [1], CultureInfo.InvariantCulture) : -1;
     }
 
+    [Theory]
+    [InlineData (0.15f, 1)]
+    [InlineData (-0.15f, 0)]
+    public void TapsOffTheBeatAreCalledLateOrEarly (float offset, int flag) {
+        Start (Song (offset, "result 0 show"));
+        bool[] comment;
+        Score (out comment);
+        Assert.True (comment [flag]);
+        Assert.False (comment [1 - flag]);
+    }
+
+    [Fact]
+    public void TheCameraSwaysWhileTheSongPlays () {
+        Start (ToAd, CloseAd, "main 10 show");
+        Assert.NotEqual (Vector3.zero, GameObject.Find ("CameraW").transform.rotation.eulerAngles);
+    }
+
     private static void ToResult (int score, params string[] lines) {
         Start ("title 0 show");
         Manager.setScore (score, new[] { false, true, false, false, false, false });
