@@ -118,6 +118,7 @@ namespace UnityEngine {
         /// <summary>Destroys every object, the kept ones too, so that a new game can start.</summary>
         public static void Reset () {
             objects.ToList ().ForEach (Destroy);
+            Application.loadedLevelName = null;
             levelToLoad = null;
             quit = false;
         }
