@@ -121,6 +121,10 @@ public class Ad : MonoBehaviour {
             yield return 0;
         }
 
+        if (!isActive) {
+            yield break;
+        }
+
         isActive = false;
 
         SingletonMonoBehaviour<GameManager>.Instance.LoadLevel ("main", 0.4f, new Color32 (0, 0, 0, 255));

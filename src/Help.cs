@@ -5,6 +5,8 @@ public class Help : MonoBehaviour {
     // UIコンポーネント
     private GUITexture close;
 
+    private bool isActive = true;
+
     /// <summary>
     /// The screen closes only through this button.
     /// </summary>
@@ -20,7 +22,7 @@ public class Help : MonoBehaviour {
         bool isStarted = SingletonMonoBehaviour<GameManager>.Instance.GetUserInput (out position);
 
         // 入力があったとき
-        if (isStarted) {
+        if (isStarted && isActive) {
             // 画面タッチを実行
             touch2DObject (position);
         }
@@ -37,6 +39,7 @@ public class Help : MonoBehaviour {
             Rect rect = close.pixelInset;
             rect.y -= 2;
             close.pixelInset = rect;
+            isActive = false;
             SingletonMonoBehaviour<GameManager>.Instance.LoadLevel ("title", 0.4f, new Color32 (0, 0, 0, 255));
 
             return true;

@@ -13,6 +13,8 @@ public class Info : MonoBehaviour {
     private GUITexture close;
     private GUIText comment;
 
+    private bool isActive = true;
+
     /// <summary>
     /// This is the number of characters per displayed line for each value.
     /// </summary>
@@ -66,7 +68,7 @@ public class Info : MonoBehaviour {
         bool isStarted = SingletonMonoBehaviour<GameManager>.Instance.GetUserInput (out position);
 
         // 入力があったとき
-        if (isStarted) {
+        if (isStarted && isActive) {
             // 画面タッチを実行
             touch2DObject (position);
         }
@@ -79,6 +81,7 @@ public class Info : MonoBehaviour {
             Rect rect = close.pixelInset;
             rect.y -= 2;
             close.pixelInset = rect;
+            isActive = false;
             SingletonMonoBehaviour<GameManager>.Instance.LoadLevel ("title", 0.4f, new Color32 (0, 0, 0, 255));
 
             return true;

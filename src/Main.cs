@@ -138,7 +138,7 @@ public class Main : MonoBehaviour {
         // 入力があったとき
         if (isStarted) {
 
-            if (close.HitTest (position)) {
+            if (close.HitTest (position) && isActive) {
                 pressCloseButton ();
 
             } else {
@@ -469,7 +469,7 @@ public class Main : MonoBehaviour {
     }
 
     private float beat2time (int beat) {
-        return beat * ONE_BEAT_MSEC;
+        return (beat - 1) * ONE_BEAT_MSEC;
     }
 
     // 時間をタイミングにする

@@ -68,6 +68,15 @@ public class GameTests {
         Assert.Equal (scene, Application.loadedLevelName);
     }
 
+    [Theory]
+    [InlineData ("title 1 160 240|help 1 592 912|help 1.2 592 912")]
+    [InlineData ("title 1 480 240|info 1 592 912|info 1.2 592 912")]
+    [InlineData ("title 1 320 480|ad 1 592 912|main 3 592 912|main 3.2 592 912")]
+    public void ASecondCloseTapDuringTheFadeLoadsTheTitleOnce (string lines) {
+        string printed = Printed (() => Start (lines.Split ('|')));
+        Assert.Equal (2, printed.Split ("scene title").Length - 1);
+    }
+
     [Fact]
     public void TitleCloseQuitsAfterTheFade () {
         Start ("title 1 592 912");
