@@ -227,7 +227,6 @@ public class Main : MonoBehaviour {
         int noInput = 0;
 
         int sumScore = 0;
-        int temp = 0;
         int validBeatCount = 0;
 
         // The loop runs over array indices 6 to 53, which are beats 7 to 54.
@@ -235,8 +234,7 @@ public class Main : MonoBehaviour {
             if (userInputs [beat] == INT_UNDEFINED) {
                 noInput++;
             } else {
-                temp = Mathf.Abs (userInputs [beat]);
-                sumScore += temp;
+                sumScore += Mathf.Abs (userInputs [beat]);
                 validBeatCount++;
                 
                 // Offsets beyond ±100 ms are counted into one of the two timing groups. Negative
@@ -249,7 +247,7 @@ public class Main : MonoBehaviour {
             }
         }
         
-        float aveScore = (float)sumScore / (float)validBeatCount;
+        float aveScore = (float)sumScore / validBeatCount;
         
         // 減点主義
         score -= Mathf.RoundToInt (sumScore * 0.1f);
@@ -372,7 +370,7 @@ public class Main : MonoBehaviour {
         while (Time.time - s <= 1) {
             yield return 0;
         }
-        SingletonMonoBehaviour<GameManager>.Instance.LoadLevel ("result", 0.4f, new Color32 ((byte)0, (byte)0, (byte)0, (byte)255));
+        SingletonMonoBehaviour<GameManager>.Instance.LoadLevel ("result", 0.4f, new Color32 (0, 0, 0, 255));
     }
 
     private void directorAnimation () {
@@ -383,7 +381,7 @@ public class Main : MonoBehaviour {
             time = 0;
         }
 
-        Main.MusicTime current = time2beat (time * 1000);
+        MusicTime current = time2beat (time * 1000);
 
         if (current.measure != prevDirectorBeat.measure || current.beat != prevDirectorBeat.beat) {
             // The first two measures use no director animation. After that, beats 1, 2 and 3 cycle
@@ -430,10 +428,10 @@ public class Main : MonoBehaviour {
 
                         // An offset under 70 ms is Perfect (3), under 110 ms is Good (2), and
                         // anything else is Miss (1).
-                        if (Mathf.RoundToInt (Mathf.Abs ((float)userInputs [beatNumber])) < 70) {
+                        if (Mathf.RoundToInt (Mathf.Abs (userInputs [beatNumber])) < 70) {
                             // Perfect
                             score = 3;
-                        } else if (Mathf.RoundToInt (Mathf.Abs ((float)userInputs [beatNumber])) < 110) {
+                        } else if (Mathf.RoundToInt (Mathf.Abs (userInputs [beatNumber])) < 110) {
                             // Good
                             score = 2;
                         } else {

@@ -225,7 +225,6 @@ namespace UnityEngine {
         public static float Lerp (float a, float b, float t) => a + (b - a) * Math.Clamp (t, 0f, 1f);
         public static float Sin (float f) => (float)Math.Sin (f);
         public static int Abs (int value) => Math.Abs (value);
-        public static float Abs (float f) => Math.Abs (f);
         public static int RoundToInt (float f) => (int)Math.Round (f);
         public static int FloorToInt (float f) => (int)Math.Floor (f);
     }
